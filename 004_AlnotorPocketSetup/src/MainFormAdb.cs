@@ -1,10 +1,6 @@
 using System.IO;
 using System.Xml.Serialization;
-using SharpAdbClient;
-using SharpAdbClient.DeviceCommands;
-using Alnotor.TSDSetup;
 using System.Web.Services.Configuration;
-using Alnotor.Utils;
 
 namespace Alnotor.PocketSetup {
 	/// <summary>

@@ -166,7 +166,7 @@ namespace Alnotor
 
         /// <summary>
         /// Entries without a colon, or with it first, are skipped. Any type other than "IP" becomes
-        /// Method, so new filter types would load as Method.
+        /// FUNCTION, so new filter types would load as FUNCTION.
         /// </summary>
         private static List<LoggerFilterSettings> StringToList(string value)
         {
@@ -187,7 +187,7 @@ namespace Alnotor
                             // The regex is everything after the first colon, so patterns may
                             // contain colons.
                             string regex = e.Length > (idx + 1) ? e.Substring(idx + 1) : "";
-                            list.Add(new LoggerFilterSettings() { FilterType = (ft == "IP") ? LoggerFilterType.IP : LoggerFilterType.Method, RegEx = regex });
+                            list.Add(new LoggerFilterSettings() { FilterType = (ft == "IP") ? LoggerFilterType.IP : LoggerFilterType.FUNCTION, RegEx = regex });
                         }
                     }
                 }
