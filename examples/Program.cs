@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Alnotor;
+using Alnotor.Infrastructure;
 
 namespace Examples
 {
@@ -14,6 +15,26 @@ namespace Examples
             Log.Initialize(Path.Combine(folder, "example.log"));
             Log.Write("Example started");
             Console.WriteLine("Log written to " + Log.FilePath);
+
+            // 008: строка подключения (или короткая ссылка) из второго аргумента
+            if (args.Length > 1)
+            {
+                try
+                {
+                    MSConnectionString cs = MSConnectionString.Parse(args[1]);
+                    Console.WriteLine("Scheme: " + cs.UrlScheme + ", host: " + cs.MainHost + ", port: " + cs.Port + ", base: " + cs.BaseIdentifier);
+                    Console.WriteLine("Alt hosts: " + string.Join(",", cs.AltHosts) + ", gate: " + cs.GateUrl + " " + cs.GateConnectionId + ", tempuid: " + cs.TempUid);
+                    Console.WriteLine("Print: " + cs.Print());
+                }
+                catch (MSConnectionExcetion ex)
+                {
+                    Console.WriteLine("Error: " + ex.Trouble.Caption + " " + ex.Trouble.ShortURL);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("Error: " + ex.Message);
+                }
+            }
         }
     }
 }

@@ -1,0 +1,11 @@
+using System;
+
+namespace Alnotor.Connectivity.CloudLite
+{
+    /// <summary>
+    /// Блокировка перезаписи файла, полученная от IFileLockHolder.LockFile; держится до Dispose.
+    /// </summary>
+    public interface IFileLocker : IDisposable
+    {
+    }
+}
