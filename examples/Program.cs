@@ -2,39 +2,72 @@ using System;
 using System.IO;
 using Alnotor;
 using Alnotor.Infrastructure;
+using Alnotor.RFID;
+using Alnotor.RFID.BinaryCoding;
 
 namespace Examples
 {
+    /// <summary>
+    /// Examples.exe log &lt;folder&gt; | connection &lt;string&gt; | tid &lt;hex&gt; [...]
+    /// </summary>
     static class Program
     {
-        static void Main(string[] args)
+        static int Main(string[] args)
         {
-            // 007: лог в папку из командной строки
-            string folder = Path.GetFullPath(args.Length > 0 ? args[0] : Path.GetTempPath());
-            Directory.CreateDirectory(folder);
-            Log.Initialize(Path.Combine(folder, "example.log"));
-            Log.Write("Example started");
-            Console.WriteLine("Log written to " + Log.FilePath);
-
-            // 008: строка подключения (или короткая ссылка) из второго аргумента
-            if (args.Length > 1)
+            if (args.Length < 2)
             {
-                try
-                {
-                    MSConnectionString cs = MSConnectionString.Parse(args[1]);
-                    Console.WriteLine("Scheme: " + cs.UrlScheme + ", host: " + cs.MainHost + ", port: " + cs.Port + ", base: " + cs.BaseIdentifier);
-                    Console.WriteLine("Alt hosts: " + string.Join(",", cs.AltHosts) + ", gate: " + cs.GateUrl + " " + cs.GateConnectionId + ", tempuid: " + cs.TempUid);
-                    Console.WriteLine("Print: " + cs.Print());
-                }
-                catch (MSConnectionExcetion ex)
-                {
-                    Console.WriteLine("Error: " + ex.Trouble.Caption + " " + ex.Trouble.ShortURL);
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine("Error: " + ex.Message);
-                }
+                Console.Error.WriteLine("Usage: Examples.exe log <folder> | connection <string> | tid <hex> [<hex> ...]");
+                return 1;
             }
+            switch (args[0])
+            {
+                case "log":
+                    // 007: лог в папку из командной строки
+                    string folder = Path.GetFullPath(args[1]);
+                    Directory.CreateDirectory(folder);
+                    Log.Initialize(Path.Combine(folder, "example.log"));
+                    Log.Write("Example started");
+                    Console.WriteLine("Log written to " + Log.FilePath);
+                    return 0;
+                case "connection":
+                    // 008: строка подключения или короткая ссылка
+                    try
+                    {
+                        MSConnectionString cs = MSConnectionString.Parse(args[1]);
+                        Console.WriteLine("Scheme: " + cs.UrlScheme + ", host: " + cs.MainHost + ", port: " + cs.Port + ", base: " + cs.BaseIdentifier);
+                        Console.WriteLine("Alt hosts: " + string.Join(",", cs.AltHosts) + ", gate: " + cs.GateUrl + " " + cs.GateConnectionId + ", tempuid: " + cs.TempUid);
+                        Console.WriteLine("Print: " + cs.Print());
+                        return 0;
+                    }
+                    catch (MSConnectionExcetion ex)
+                    {
+                        Console.WriteLine("Error: " + ex.Trouble.Caption + " " + ex.Trouble.ShortURL);
+                    }
+                    catch (Exception ex)
+                    {
+                        Console.WriteLine("Error: " + ex.Message);
+                    }
+                    return 2;
+                case "tid":
+                    // 006: модель чипа по TID и его серийный номер
+                    for (int i = 1; i < args.Length; i++)
+                    {
+                        var bits = new BitStream(args[i]);
+                        RfidChipModel chip = RfidChipModels.Get((uint)bits[8, 12], (uint)bits[20, 12]);
+                        if (chip == null)
+                            Console.WriteLine(args[i] + ": unknown chip");
+                        else if (!chip.SupportsMcsSerialization)
+                            Console.WriteLine(args[i] + ": " + chip + ", no chip-based serial");
+                        else
+                        {
+                            ulong serial = chip.GetSgtinSerial(args[i]);
+                            Console.WriteLine(args[i] + ": " + chip + ", serial " + serial + " (header " + (serial >> 35) + ", 35 bits 0x" + (serial & 0x7FFFFFFFF).ToString("X9") + ")");
+                        }
+                    }
+                    return 0;
+            }
+            Console.Error.WriteLine("Unknown example: " + args[0]);
+            return 1;
         }
     }
 }

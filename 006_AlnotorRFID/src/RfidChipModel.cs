@@ -179,10 +179,9 @@ namespace Alnotor.RFID
             }
             
             var serial = this.GetSelfSerializationSerialNumber(bits);
-            // The header sits above bit 35 and the serial is masked to its low 36 bits; for a
-            // header of 1 and serial 5 the result is 0x8_0000_0005, and because the header starts
-            // at bit 35 it overlaps the top mask bit.
-            return (this.McsHeader << 35) | (serial & 0x0f_ffff_ffff);
+            // The header sits above bit 35 and the serial is masked to its low 35 bits; for a
+            // header of 1 and serial 5 the result is 0x8_0000_0005.
+            return (this.McsHeader << 35) | (serial & 0x07_ffff_ffff);
         }
 
         public virtual string GetSerialNumber(BitStream bits)

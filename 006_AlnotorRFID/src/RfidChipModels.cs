@@ -73,18 +73,22 @@ namespace Alnotor.RFID
         public static RfidChipModel Get(uint mdid, uint tmn)
         {
             RfidChipModel result;
-            // Keys combine MDID and TMN with bitwise OR, so two different pairs whose bits overlap
-            // produce the same key and collide.
-            if (lookup.TryGetValue(mdid | tmn, out result))
+            // Keys put the MDID above the 12-bit TMN, so every pair has its own key.
+            if (lookup.TryGetValue(Key(mdid, tmn), out result))
             {
                 return result;
             }
             return null;
         }
 
+        private static uint Key(uint mdid, uint tmn)
+        {
+            return (mdid << 12) | tmn;
+        }
+
         internal static void OptionalAdd(RfidChipModel chip)
         {
-            var mdidAndTmn = chip.MDID | chip.TMN;
+            var mdidAndTmn = Key(chip.MDID, chip.TMN);
             // Registration runs during static initialization and from the public constructors, so
             // adds are serialized on the RfidChipModel type object.
             lock (typeof(RfidChipModel))
