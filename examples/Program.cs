@@ -1,14 +1,17 @@
 using System;
 using System.IO;
+using System.Drawing;
+using System.Collections.Generic;
 using Alnotor;
 using Alnotor.Infrastructure;
 using Alnotor.RFID;
 using Alnotor.RFID.BinaryCoding;
+using Alnotor.Printing.Labels;
 
 namespace Examples
 {
     /// <summary>
-    /// Examples.exe log &lt;folder&gt; | connection &lt;string&gt; | tid &lt;hex&gt; [...]
+    /// Examples.exe log &lt;folder&gt; | connection &lt;string&gt; | tid &lt;hex&gt; [...] | label &lt;language&gt; &lt;file&gt; [angle]
     /// </summary>
     static class Program
     {
@@ -16,7 +19,7 @@ namespace Examples
         {
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("Usage: Examples.exe log <folder> | connection <string> | tid <hex> [<hex> ...]");
+                Console.Error.WriteLine("Usage: Examples.exe log <folder> | connection <string> | tid <hex> [<hex> ...] | label <language> <file> [angle]");
                 return 1;
             }
             switch (args[0])
@@ -64,6 +67,22 @@ namespace Examples
                             Console.WriteLine(args[i] + ": " + chip + ", serial " + serial + " (header " + (serial >> 35) + ", 35 bits 0x" + (serial & 0x7FFFFFFFF).ToString("X9") + ")");
                         }
                     }
+                    return 0;
+                case "label":
+                    // 005: этикетка 2x1" с текстом и линией для языка принтера из командной строки
+                    var printer = new PrinterSetting(new Dictionary<string, object> { { "language", args[1] }, { "hdpi", "203" }, { "vdpi", "203" } });
+                    var job = new PrintLabelSettings { Angle = args.Length > 3 ? int.Parse(args[3]) : (int?)null };
+                    job.Check(printer);
+                    job.Check(new DesignPageInfo { PrintingPageInfo = new PrintingPageInfo { PaperSize = new Alnotor.Reporting.PaperSizeInfo { PaperWidth = 200, PaperHeight = 100 } } });
+                    var page = ImgPrintingGraphicsCommon.FromSizeInSourcePoints(new Size(200, 100), job, new DpiScale(100, 100), printer.LanguageType);
+                    page.BeginPage();
+                    using (var font = new Font(FontFamily.GenericSansSerif, 20, FontStyle.Bold))
+                        page.Graphics.DrawString("Alnotor", font, Brushes.Black, 10, 10);
+                    using (var pen = new Pen(Color.Black, 3))
+                        page.Graphics.DrawLine(pen, 10, 70, 190, 70);
+                    using (var file = File.Create(args[2]))
+                        page.FinishAndRenderPage(file);
+                    Console.WriteLine(printer.LanguageType + " label " + job.SizeLabel.Value.Width + "x" + job.SizeLabel.Value.Height + " mm written to " + args[2]);
                     return 0;
             }
             Console.Error.WriteLine("Unknown example: " + args[0]);
