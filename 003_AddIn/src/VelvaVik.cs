@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using _1C;
 using AddIn;
+using Alnotor;
 using Alnotor.RFID.Printing.DataAccess;
 
 namespace AddIn
@@ -26,15 +27,16 @@ namespace AddIn
         static VelvaVik()
         {
             RFIDPrintingApi.DetailedLog = false;
-            Log.FileName = "VelvaVik.log";
+            Log.Initialize("VelvaVik.log");
             AlnotorInteropStatics.Instance = new RfidPrintingAlnotorInteropStatics();
         }
 
         protected override object CreateInteropObject()
         {
             var res = new RFIDPrintingApi();
-            // The handler is static and is attached on every object creation; each extra
-            // subscription makes one printed label raise one more host event.
+            // The handler is static and is attached once however many objects the host creates, so
+            // one printed label raises one host event.
+            RFIDPrintingApi.Static_LabelPrinted -= StaticEvents_PrintingLabelsPrinted;
             RFIDPrintingApi.Static_LabelPrinted += StaticEvents_PrintingLabelsPrinted;
             return res;
         }
@@ -48,6 +50,7 @@ namespace AddIn
                     // Dispose is called by reflection, and any exception is swallowed so shutdown
                     // always completes.
                     InvokeMember("Dispose", System.Reflection.BindingFlags.InvokeMethod
+                        | System.Reflection.BindingFlags.Instance
                         | System.Reflection.BindingFlags.Public
                         | System.Reflection.BindingFlags.NonPublic,
                         null, Object, null, null, null, null);
