@@ -2,16 +2,18 @@ using System;
 using System.IO;
 using System.Drawing;
 using System.Collections.Generic;
+using System.Linq;
 using Alnotor;
 using Alnotor.Infrastructure;
 using Alnotor.RFID;
 using Alnotor.RFID.BinaryCoding;
 using Alnotor.Printing.Labels;
+using Alnotor.Warehouse.SupportHelpers;
 
 namespace Examples
 {
     /// <summary>
-    /// Examples.exe log &lt;folder&gt; | connection &lt;string&gt; | tid &lt;hex&gt; [...] | label &lt;language&gt; &lt;file&gt; [angle]
+    /// Examples.exe log &lt;folder&gt; | connection &lt;string&gt; | tid &lt;hex&gt; [...] | label &lt;language&gt; &lt;file&gt; [angle] | upload &lt;file&gt; [...]
     /// </summary>
     static class Program
     {
@@ -19,7 +21,7 @@ namespace Examples
         {
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("Usage: Examples.exe log <folder> | connection <string> | tid <hex> [<hex> ...] | label <language> <file> [angle]");
+                Console.Error.WriteLine("Usage: Examples.exe log <folder> | connection <string> | tid <hex> [<hex> ...] | label <language> <file> [angle] | upload <file> [<file> ...]");
                 return 1;
             }
             switch (args[0])
@@ -84,6 +86,12 @@ namespace Examples
                         page.FinishAndRenderPage(file);
                     Console.WriteLine(printer.LanguageType + " label " + job.SizeLabel.Value.Width + "x" + job.SizeLabel.Value.Height + " mm written to " + args[2]);
                     return 0;
+                case "upload":
+                    // 002: файлы для поддержки на сервер загрузки
+                    QServerHelper.UploadFileComplete += (s, e) => Console.WriteLine("Sent " + s);
+                    string id = QServerHelper.SendFilesToQServer(args.Skip(1));
+                    Console.WriteLine(string.IsNullOrEmpty(id) ? "Upload failed" : "Upload id: " + id);
+                    return string.IsNullOrEmpty(id) ? 2 : 0;
             }
             Console.Error.WriteLine("Unknown example: " + args[0]);
             return 1;

@@ -114,16 +114,22 @@ namespace Tests
             Assert.Throws<NullReferenceException>(() => new[] { new Row(new Dictionary<string, object> { { "Name", "c" } }) }.CastRowCollectionToType<Item>());
         }
 
+        internal static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+
         [Fact]
         public void ShortLinkExpandedThroughStandIn()
         {
             string folder = Path.Combine(Path.GetTempPath(), "alnotor-web-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             File.WriteAllText(Path.Combine(folder, "links.txt"), "k1 http://127.0.0.5:1234/base9?altip=127.0.0.6&gate=g1\n");
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            int port = FreePort();
             string old = Environment.GetEnvironmentVariable("http_proxy");
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
             try

@@ -1,12 +1,18 @@
 // STAND-IN, not product code. It stands in for the outside web services that the code names by address:
-// the short-link service (short-link.example). Clients keep their own addresses and reach this program
-// through the standard proxy setting, http_proxy=http://127.0.0.1:PORT under Mono.
+// the short-link service (short-link.example) and the support portal's upload API
+// (logs.support-portal.example). Clients keep their own addresses and reach this program through the
+// standard proxy setting, http_proxy=http://127.0.0.1:PORT under Mono.
 //   WebStandIn.exe <port> <folder>
 // Short links: HEAD /{code} answers 302 with the address that <folder>/links.txt gives for the code
 // (one "code address" pair a line), 404 for an unknown code.
+// Uploads: GET /api/Support/Upload/ gives a new id; POST .../{id}/Parts/{key}?fileName=N keeps a part in
+// order; POST .../{id}/Commit joins each file's parts into <folder>/{id}/N; POST .../{id}/Cancel drops them.
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
+using System.Text;
 using System.Threading;
 
 namespace WebStandIn
@@ -15,6 +21,7 @@ namespace WebStandIn
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly string _folder;
+        private readonly Dictionary<string, List<KeyValuePair<string, byte[]>>> _uploads = new Dictionary<string, List<KeyValuePair<string, byte[]>>>();
 
         public WebStandIn(int port, string folder)
         {
@@ -45,7 +52,8 @@ namespace WebStandIn
                 catch (Exception ex)
                 {
                     Console.Error.WriteLine(ex);
-                    context.Response.StatusCode = 500;
+                    context.Response.Abort();
+                    continue;
                 }
                 context.Response.Close();
             }
@@ -55,6 +63,14 @@ namespace WebStandIn
         {
             Console.WriteLine(request.HttpMethod + " " + request.Url);
             string path = request.Url.AbsolutePath.Trim('/');
+            if (path.StartsWith("api/Support/Upload", StringComparison.OrdinalIgnoreCase))
+            {
+                byte[] body = null;
+                response.StatusCode = Upload(request, path.Split('/').Skip(3).ToArray(), ref body) ? 200 : 404;
+                if (body != null)
+                    response.OutputStream.Write(body, 0, body.Length);
+                return;
+            }
             string target = request.HttpMethod == "HEAD" ? FindLink(path) : null;
             if (target == null)
             {
@@ -63,6 +79,46 @@ namespace WebStandIn
             }
             response.StatusCode = 302;
             response.RedirectLocation = target;
+        }
+
+        private bool Upload(HttpListenerRequest request, string[] segments, ref byte[] body)
+        {
+            lock (_uploads)
+            {
+                if (segments.Length == 0 && request.HttpMethod == "GET")
+                {
+                    string id = Guid.NewGuid().ToString("N");
+                    _uploads[id] = new List<KeyValuePair<string, byte[]>>();
+                    body = Encoding.UTF8.GetBytes(id);
+                    return true;
+                }
+                List<KeyValuePair<string, byte[]>> parts;
+                if (segments.Length < 2 || request.HttpMethod != "POST" || !_uploads.TryGetValue(segments[0], out parts))
+                    return false;
+                switch (segments[1])
+                {
+                    case "Parts":
+                        string fileName = Path.GetFileName(request.QueryString["fileName"] ?? "");
+                        if (segments.Length != 3 || fileName.Length == 0)
+                            return false;
+                        var data = new MemoryStream();
+                        request.InputStream.CopyTo(data);
+                        parts.Add(new KeyValuePair<string, byte[]>(fileName, data.ToArray()));
+                        return true;
+                    case "Commit":
+                        string folder = Path.Combine(_folder, segments[0]);
+                        Directory.CreateDirectory(folder);
+                        foreach (var file in parts.GroupBy(p => p.Key))
+                            using (var output = File.Create(Path.Combine(folder, file.Key)))
+                                foreach (var part in file)
+                                    output.Write(part.Value, 0, part.Value.Length);
+                        _uploads.Remove(segments[0]);
+                        return true;
+                    case "Cancel":
+                        return _uploads.Remove(segments[0]);
+                }
+                return false;
+            }
         }
 
         private string FindLink(string code)

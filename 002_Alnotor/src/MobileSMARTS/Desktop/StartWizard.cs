@@ -299,7 +299,7 @@ namespace Alnotor.MobileSMARTS.Desktop
 
 			if (ret is INavigationController)
 			{
-				((ret as INavigationController).OnPropertiesChanged = OnPageChanges);
+				(ret as INavigationController).OnPropertiesChanged = OnPageChanges;
 				(ret as INavigationController).RefreshOnShow();
 			}
 
