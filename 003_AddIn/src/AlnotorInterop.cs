@@ -37,10 +37,18 @@ namespace AddIn
             }
             catch (Exception ex)
             {
-                Log.Write(GetType().Name + ": the interop object could not be created", ex);
-                if (AlnotorInteropStatics.Instance != null)
-                    AlnotorInteropStatics.Instance.SetStaticException(ex);
+                Report(": the interop object could not be created", ex);
             }
+        }
+
+        /// <summary>
+        /// Logs the exception and hands it to AlnotorInteropStatics.
+        /// </summary>
+        private void Report(string text, Exception ex)
+        {
+            Log.Write(GetType().Name + text, ex);
+            if (AlnotorInteropStatics.Instance != null)
+                AlnotorInteropStatics.Instance.SetStaticException(ex);
         }
 
         /// <summary>
@@ -93,9 +101,7 @@ namespace AddIn
             catch (Exception ex)
             {
                 Exception cause = ex is TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
-                Log.Write(GetType().Name + "." + name, cause);
-                if (AlnotorInteropStatics.Instance != null)
-                    AlnotorInteropStatics.Instance.SetStaticException(cause);
+                Report("." + name, cause);
                 throw cause;
             }
         }

@@ -20,7 +20,7 @@ namespace Alnotor.Requirements.Problems
 			// Before Log is initialised, relative log names go under CommonApplicationData\Alnotor\Logs.
 			string logFolder = Log.IsInitialized
 				? Path.GetDirectoryName(Log.FilePath)
-				: Path.Combine(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Alnotor"), "Logs");
+				: Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Alnotor", "Logs");
 			return new List<ProblemWrapper>
 			{
 				new ProblemWrapper("Log folder " + (string.IsNullOrEmpty(appId) ? "" : appId + " ") + logFolder,

@@ -54,7 +54,9 @@ namespace Alnotor.Requirements.GUI.Model
 			try
 			{
 				IsOk = check();
-				Error = null;
+				// A failed check keeps the error of the fix before it.
+				if (IsOk.Value)
+					Error = null;
 			}
 			catch (Exception ex)
 			{
