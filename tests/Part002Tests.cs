@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Alnotor;
 using Alnotor.Infrastructure;
@@ -18,6 +19,7 @@ namespace Tests
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "alnotor-002-" + Guid.NewGuid().ToString("N"));
         private readonly IWebProxy _oldProxy = WebRequest.DefaultWebProxy;
+        private bool _tls;
 
         public Part002Tests()
         {
@@ -27,6 +29,7 @@ namespace Tests
         public void Dispose()
         {
             WebRequest.DefaultWebProxy = _oldProxy;
+            ServicePointManager.ServerCertificateValidationCallback = null;
             Directory.Delete(_dir, true);
         }
 
@@ -34,6 +37,9 @@ namespace Tests
         {
             int port = Part008Tests.FreePort();
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
+            var certificate = new X509Certificate2(Path.Combine(Part008Tests.StandInFolder(folder), "standin.pfx"), "standin");
+            // The uploads go over TLS: this test trusts the stand-in's own certificate and no other.
+            ServicePointManager.ServerCertificateValidationCallback = (s, c, chain, errors) => _tls = c.GetCertHashString() == certificate.GetCertHashString();
             return new WebStandIn.WebStandIn(port, folder);
         }
 
@@ -71,6 +77,7 @@ namespace Tests
                 Assert.Equal(1, started);
                 Assert.Equal(new[] { "small.txt", "big.bin" }, completed);
                 Assert.True(progress > 0);
+                Assert.True(_tls);
             }
             finally
             {
@@ -90,21 +97,58 @@ namespace Tests
             EventHandler onBreaked = (s, e) => breaked++;
             QServerHelper.UploadFileStarted += onStarted;
             QServerHelper.UploadFileBreaked += onBreaked;
+            var output = new StringWriter();
+            var oldOutput = Console.Out;
+            Console.SetOut(output);
             try
             {
                 using (StartStandIn(server))
                     Assert.Equal("", QServerHelper.SendFilesToQServer(new[] { file }));
                 Assert.Empty(Directory.GetDirectories(server));
                 Assert.Equal(1, breaked);
+                Assert.Contains("/Cancel", output.ToString());
             }
             finally
             {
+                Console.SetOut(oldOutput);
                 QServerHelper.UploadFileStarted -= onStarted;
                 QServerHelper.UploadFileBreaked -= onBreaked;
             }
             // No stand-in: the id request fails and nothing is sent.
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Part008Tests.FreePort());
             Assert.Equal("", QServerHelper.SendFilesToQServer(new[] { file }));
+        }
+
+        [Fact]
+        public void FailedPartOrCommitGivesEmptyId()
+        {
+            string[] files = { MakeFile("a.txt", 100), MakeFile("b.txt", 200) };
+            var completed = new List<string>();
+            int errors = 0;
+            WebStandIn.WebStandIn standIn = null;
+            // The stand-in goes away once the named file is sent: the next part, or the commit, fails.
+            string stopAfter = null;
+            EventHandler onComplete = (s, e) => { completed.Add((string)s); if ((string)s == stopAfter) standIn.Dispose(); };
+            EventHandler onError = (s, e) => errors++;
+            QServerHelper.UploadFileComplete += onComplete;
+            QServerHelper.UploadFileError += onError;
+            try
+            {
+                foreach (string last in new[] { "a.txt", "b.txt" })
+                {
+                    completed.Clear();
+                    stopAfter = last;
+                    standIn = StartStandIn(Path.Combine(_dir, "server-" + last));
+                    Assert.Equal("", QServerHelper.SendFilesToQServer(files));
+                    Assert.Equal(last, completed.Last());
+                }
+                Assert.Equal(1, errors);
+            }
+            finally
+            {
+                QServerHelper.UploadFileComplete -= onComplete;
+                QServerHelper.UploadFileError -= onError;
+            }
         }
 
         private static string RunFixes(ProblemsViewModel model)

@@ -60,7 +60,24 @@ namespace Tests
             Assert.Equal("https://127.0.0.5", cs.GateUrl);
             Assert.Equal("conn3", cs.GateConnectionId);
             Assert.Equal("", cs.BaseIdentifier);
-            Assert.Equal("https://127.0.0.5:443/?gate=https://127.0.0.5/conn3", cs.Print());
+            Assert.Equal("https://127.0.0.5:10502/?gate=https://127.0.0.5/conn3", cs.Print());
+
+            cs = MSConnectionString.Parse("http://127.0.0.5/db?gate=conn4");
+            Assert.Equal("http://127.0.0.5:10501/db?gate=http://127.0.0.5/conn4", cs.Print());
+        }
+
+        [Fact]
+        public void PlainStringAndDefaultPorts()
+        {
+            var cs = MSConnectionString.Parse("http://198.51.100.5:1234/db");
+            Assert.Equal("db", cs.BaseIdentifier);
+            Assert.False(cs.HaveGate);
+            Assert.Equal("http://198.51.100.5:1234/db", cs.Print());
+            Assert.Equal(10501, MSConnectionString.Parse("mobilesmarts://198.51.100.5/db").Port);
+            Assert.Equal(10502, MSConnectionString.Parse("https://198.51.100.5/db").Port);
+            cs = MSConnectionString.Parse("http://198.51.100.5:80/db");
+            Assert.Equal(80, cs.Port);
+            Assert.Equal("http://198.51.100.5:80/db", cs.Print());
         }
 
         [Fact]
@@ -75,7 +92,7 @@ namespace Tests
             ex = Assert.Throws<MSConnectionExcetion>(() => MSConnectionString.Parse("http://127.0.0.5:1/?altip=127.0.0.6"));
             Assert.Equal("Штрихкод не содержит корректной строки подключения.", ex.Trouble.Caption);
 
-            Assert.Throws<ArgumentOutOfRangeException>(() => MSConnectionString.Parse("http://127.0.0.5:1/db"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => MSConnectionString.Parse("http://127.0.0.5:1/db?x=1"));
         }
 
         [Fact]
@@ -114,6 +131,21 @@ namespace Tests
             Assert.Throws<NullReferenceException>(() => new[] { new Row(new Dictionary<string, object> { { "Name", "c" } }) }.CastRowCollectionToType<Item>());
         }
 
+        private static readonly Lazy<string> Certificate = new Lazy<string>(() =>
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "alnotor-cert-" + Guid.NewGuid().ToString("N"));
+            new WebStandIn.WebStandIn(FreePort(), folder).Dispose();
+            return Path.Combine(folder, "standin.pfx");
+        });
+
+        // A stand-in folder with the one certificate that this run makes, since making one is slow.
+        internal static string StandInFolder(string folder)
+        {
+            Directory.CreateDirectory(folder);
+            File.Copy(Certificate.Value, Path.Combine(folder, "standin.pfx"));
+            return folder;
+        }
+
         internal static int FreePort()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
@@ -126,8 +158,7 @@ namespace Tests
         [Fact]
         public void ShortLinkExpandedThroughStandIn()
         {
-            string folder = Path.Combine(Path.GetTempPath(), "alnotor-web-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string folder = StandInFolder(Path.Combine(Path.GetTempPath(), "alnotor-web-" + Guid.NewGuid().ToString("N")));
             File.WriteAllText(Path.Combine(folder, "links.txt"), "k1 http://127.0.0.5:1234/base9?altip=127.0.0.6&gate=g1\n");
             int port = FreePort();
             string old = Environment.GetEnvironmentVariable("http_proxy");

@@ -27,8 +27,8 @@ namespace Alnotor.Printing.Labels
         }
 
         /// <summary>
-        /// Returns the source itself for any angle other than 90, 180 or 270, and a rotated copy
-        /// otherwise; callers must dispose only a returned copy.
+        /// Returns the source itself for any angle other than 90, 180 or 270 (the unused copy is
+        /// disposed), and a rotated copy otherwise; callers must dispose only a returned copy.
         /// </summary>
         public static Bitmap RotateBitmap(Bitmap source, float angle)
         {
@@ -49,6 +49,7 @@ namespace Alnotor.Printing.Labels
             }
             if (rotateAngle == RotateFlipType.RotateNoneFlipNone)
             {
+                result.Dispose();
                 return source;
             }
             result.RotateFlip(rotateAngle);

@@ -57,11 +57,14 @@ namespace Alnotor.RFID
         /// </summary>
         public static RfidChipModel Get(string displayName)
         {
-            foreach (var pair in lookup)
+            lock (typeof(RfidChipModel))
             {
-                if (pair.Value.DisplayName == displayName)
+                foreach (var pair in lookup)
                 {
-                    return pair.Value;
+                    if (pair.Value.DisplayName == displayName)
+                    {
+                        return pair.Value;
+                    }
                 }
             }
             return null;
@@ -74,9 +77,12 @@ namespace Alnotor.RFID
         {
             RfidChipModel result;
             // Keys put the MDID above the 12-bit TMN, so every pair has its own key.
-            if (lookup.TryGetValue(Key(mdid, tmn), out result))
+            lock (typeof(RfidChipModel))
             {
-                return result;
+                if (lookup.TryGetValue(Key(mdid, tmn), out result))
+                {
+                    return result;
+                }
             }
             return null;
         }
@@ -90,7 +96,7 @@ namespace Alnotor.RFID
         {
             var mdidAndTmn = Key(chip.MDID, chip.TMN);
             // Registration runs during static initialization and from the public constructors, so
-            // adds are serialized on the RfidChipModel type object.
+            // adds, like the lookups, are serialized on the RfidChipModel type object.
             lock (typeof(RfidChipModel))
             {
                 // Duplicates are silently skipped, keeping the first model registered under a key.

@@ -1,7 +1,9 @@
 // STAND-IN, not product code. It stands in for the outside web services that the code names by address:
 // the short-link service (short-link.example) and the support portal's upload API
 // (logs.support-portal.example). Clients keep their own addresses and reach this program through the
-// standard proxy setting, http_proxy=http://127.0.0.1:PORT under Mono.
+// standard proxy setting, http_proxy=http://127.0.0.1:PORT under Mono. An https address comes as a
+// CONNECT: the TLS is ended here with the stand-in's own certificate for both names, made once and kept
+// in <folder>/standin.pfx, with <folder>/standin.crt to trust (cert-sync --user <folder>/standin.crt).
 //   WebStandIn.exe <port> <folder>
 // Short links: HEAD /{code} answers 302 with the address that <folder>/links.txt gives for the code
 // (one "code address" pair a line), 404 for an unknown code.
@@ -12,14 +14,24 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Security.Authentication;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Threading;
+using Mono.Security.X509;
+using Mono.Security.X509.Extensions;
 
 namespace WebStandIn
 {
     public class WebStandIn : IDisposable
     {
         private readonly HttpListener _listener = new HttpListener();
+        private readonly TcpListener _front;
+        private readonly X509Certificate2 _certificate;
+        private readonly int _innerPort;
         private readonly string _folder;
         private readonly Dictionary<string, List<KeyValuePair<string, byte[]>>> _uploads = new Dictionary<string, List<KeyValuePair<string, byte[]>>>();
 
@@ -27,9 +39,90 @@ namespace WebStandIn
         {
             _folder = Path.GetFullPath(folder);
             Directory.CreateDirectory(_folder);
-            _listener.Prefixes.Add("http://+:" + port + "/");
+            _certificate = LoadCertificate();
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            _innerPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _listener.Prefixes.Add("http://+:" + _innerPort + "/");
             _listener.Start();
+            _front = new TcpListener(IPAddress.Any, port);
+            _front.Start();
             new Thread(Serve) { IsBackground = true }.Start();
+            new Thread(Accept) { IsBackground = true }.Start();
+        }
+
+        private X509Certificate2 LoadCertificate()
+        {
+            string pfx = Path.Combine(_folder, "standin.pfx");
+            if (!File.Exists(pfx))
+            {
+                var key = new RSACryptoServiceProvider(2048);
+                var builder = new X509CertificateBuilder(3);
+                builder.SerialNumber = Guid.NewGuid().ToByteArray();
+                builder.IssuerName = builder.SubjectName = "CN=WebStandIn";
+                builder.NotBefore = DateTime.UtcNow.AddDays(-1);
+                builder.NotAfter = DateTime.UtcNow.AddYears(10);
+                builder.SubjectPublicKey = key;
+                builder.Hash = "SHA256";
+                builder.Extensions.Add(new SubjectAltNameExtension(null, new[] { "logs.support-portal.example", "short-link.example" }, null, null));
+                byte[] raw = builder.Sign(key);
+                var store = new PKCS12 { Password = "standin" };
+                store.AddCertificate(new Mono.Security.X509.X509Certificate(raw));
+                store.AddPkcs8ShroudedKeyBag(key);
+                File.WriteAllText(Path.Combine(_folder, "standin.crt"), "-----BEGIN CERTIFICATE-----\n"
+                    + Convert.ToBase64String(raw, Base64FormattingOptions.InsertLineBreaks) + "\n-----END CERTIFICATE-----\n");
+                File.WriteAllBytes(pfx, store.GetBytes());
+            }
+            return new X509Certificate2(pfx, "standin");
+        }
+
+        private void Accept()
+        {
+            while (true)
+            {
+                TcpClient client;
+                try { client = _front.AcceptTcpClient(); }
+                catch (Exception) { return; }
+                new Thread(() => Tunnel(client)) { IsBackground = true }.Start();
+            }
+        }
+
+        // Passes one client connection on to the HttpListener; a CONNECT is answered first and its TLS
+        // ended here.
+        private void Tunnel(TcpClient client)
+        {
+            try
+            {
+                using (client)
+                using (var inner = new TcpClient("127.0.0.1", _innerPort))
+                {
+                    Stream outer = client.GetStream();
+                    var head = new List<byte>();
+                    while (!Encoding.ASCII.GetString(head.ToArray()).EndsWith("\r\n\r\n"))
+                    {
+                        int next = outer.ReadByte();
+                        if (next < 0) return;
+                        head.Add((byte)next);
+                    }
+                    if (Encoding.ASCII.GetString(head.ToArray()).StartsWith("CONNECT "))
+                    {
+                        byte[] ok = Encoding.ASCII.GetBytes("HTTP/1.1 200 Connection established\r\n\r\n");
+                        outer.Write(ok, 0, ok.Length);
+                        var tls = new SslStream(outer);
+                        tls.AuthenticateAsServer(_certificate, false, SslProtocols.Tls12, false);
+                        outer = tls;
+                    }
+                    else
+                        inner.GetStream().Write(head.ToArray(), 0, head.Count);
+                    var back = new Thread(() => { try { inner.GetStream().CopyTo(outer); } catch (Exception) { } client.Close(); }) { IsBackground = true };
+                    back.Start();
+                    outer.CopyTo(inner.GetStream());
+                    inner.Client.Shutdown(SocketShutdown.Send);
+                    back.Join();
+                }
+            }
+            catch (Exception) { }
         }
 
         public static void Main(string[] args)
@@ -135,6 +228,7 @@ namespace WebStandIn
 
         public void Dispose()
         {
+            _front.Stop();
             _listener.Close();
         }
     }

@@ -60,17 +60,18 @@ namespace Alnotor
             if (string.IsNullOrEmpty(value)) return false;
 
             // The name table is built lazily on first call and not locked, so two threads may both
-            // build it.
+            // build it; it is published only when full, so no thread reads a half-built table.
             if (_levelLogNames == null)
             {
                 string[] names = Enum.GetNames(typeof(LevelLog));
-                _levelLogNames = new Dictionary<string, LevelLog>();
+                var levelLogNames = new Dictionary<string, LevelLog>();
                 for (int i = 0; i < names.Length; i++)
                 {
                     string name = names[i];
                     LevelLog ll = (LevelLog)Enum.Parse(typeof(LevelLog), name);
-                    _levelLogNames[name.ToLower()] = ll;
+                    levelLogNames[name.ToLower()] = ll;
                 }
+                _levelLogNames = levelLogNames;
             }
 
             string temp = value.ToLower();

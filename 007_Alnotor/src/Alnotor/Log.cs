@@ -267,7 +267,7 @@ namespace Alnotor
         {
             if (obj == null)
             {
-                additionText = string.Format("{0} == null!", objName);
+                additionText = string.Format("{0} {1} == null!", additionText, objName);
                 Log.Write(additionText);
                 return true;
             }
@@ -479,7 +479,7 @@ namespace Alnotor
             messages.Reverse();
 
             if (onlyTopLevel && messages.Count > 0)
-                return messages[0];
+                return messages[messages.Count - 1];
             else
                 return string.Join(" ", (messages.ToArray()));
         }

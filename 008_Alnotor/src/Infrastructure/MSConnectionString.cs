@@ -137,7 +137,7 @@ namespace Alnotor.Infrastructure
         /// <summary>
         /// Returns false on any parse failure and gives back an empty instance instead of null.
         /// </summary>
-        public bool TryParse(string url, out MSConnectionString result)
+        public static bool TryParse(string url, out MSConnectionString result)
         {
             bool parsed = false;
             try
@@ -164,15 +164,18 @@ namespace Alnotor.Infrastructure
                 {
                     url = "https://" + url;
                 }
-                var request = new HttpRequestMessage
+                using (var request = new HttpRequestMessage
                 {
                     Method = HttpMethod.Head,
                     RequestUri = new Uri(url)
-                };
+                })
                 // Blocks on the async call with .Result, so this must not run on a thread whose
                 // synchronization context the continuation needs.
-                var response = new System.Net.Http.HttpClient(new HttpClientHandler() { AllowAutoRedirect = false }).SendAsync(request).Result;
-                return response.Headers.Location.AbsoluteUri;
+                using (var client = new System.Net.Http.HttpClient(new HttpClientHandler() { AllowAutoRedirect = false }))
+                using (var response = client.SendAsync(request).Result)
+                {
+                    return response.Headers.Location.AbsoluteUri;
+                }
             }
             catch(Exception ex)
             {
@@ -238,13 +241,15 @@ namespace Alnotor.Infrastructure
                         baseidentifier = baseidentifier.Substring(0, altpos);
                     }
 
-                    result.MainHost = conStr.Authority;
+                    // When no port is given, https uses 10502 and everything else uses 10501. Uri
+                    // fills in the scheme's own default (80, 443, or -1 for the other schemes), so
+                    // a default port counts as given only when the text names it after the host,
+                    // and then stays in MainHost, which Authority leaves it out of.
+                    bool portGiven = !conStr.IsDefaultPort || url.IndexOf(conStr.Host + ":" + conStr.Port, StringComparison.OrdinalIgnoreCase) >= 0;
+                    result.MainHost = portGiven && conStr.IsDefaultPort ? conStr.Authority + ":" + conStr.Port : conStr.Authority;
                     result.UrlScheme = conStr.Scheme;
                     result.BaseIdentifier = baseidentifier;
-                    // When no port is given, https uses 10502 and everything else uses 10501. Uri
-                    // usually fills in the scheme's default port, so the zero case is reached only
-                    // when Uri reports 0.
-                    result.Port = conStr.Port == 0 ? conStr.Scheme == "https" ? 10502 : 10501 : conStr.Port;
+                    result.Port = !portGiven ? conStr.Scheme == "https" ? 10502 : 10501 : conStr.Port;
                     result.HaveAltHosts = false;
                     result.HaveGate = false;
 
@@ -299,11 +304,12 @@ namespace Alnotor.Infrastructure
                             }
                         }
                     }
-                    else
+                    else if (!String.IsNullOrEmpty(conStr.Query))
                     {
-                        // Without altip the query is assumed to start with a six-character prefix,
+                        // Without altip a query is assumed to start with a six-character prefix,
                         // such as "?gate=", followed by the connection id. A query shorter than
-                        // six characters throws and is reported by the outer catch.
+                        // six characters throws and is reported by the outer catch; a string
+                        // without a query has no gate.
                         result.HaveGate = true;
                         result.GateUrl = conStr.Scheme + "://" + conStr.Host;
                         result.GateConnectionId = conStr.Query.Substring(6);
@@ -516,13 +522,13 @@ namespace Alnotor.Infrastructure
             sb.Append(UrlScheme);
             sb.Append("://");
             sb.Append(MainHost);
+            sb.Append("/");
+            sb.Append(BaseIdentifier);
 
             if (HaveAltHosts)
             {
                 haveparams = true;
 
-                sb.Append("/");
-                sb.Append(BaseIdentifier);
                 sb.Append("?altip=");
 
                 if (AltHosts != null && AltHosts.Length != 0)
@@ -545,7 +551,7 @@ namespace Alnotor.Infrastructure
                 if (!haveparams)
                 {
                     haveparams = true;
-                    sb.Append("/?");
+                    sb.Append("?");
                 }
                 else
                 {

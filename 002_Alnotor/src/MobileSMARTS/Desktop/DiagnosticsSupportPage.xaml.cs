@@ -85,6 +85,7 @@ namespace Alnotor.MobileSMARTS.Desktop
 		private void Model_FixExecutionCompleted(object sender, EventArgs e)
 		{
 			Processing = false;
+			canGo = true;
 			if (OnPropertiesChanged != null)
 				OnPropertiesChanged();
 			// Makes WPF query CanExecute again, so the navigation buttons turn on without waiting

@@ -26,7 +26,7 @@ namespace Alnotor.Warehouse.SupportHelpers
 		/// Every request URL is built by appending the upload id and a suffix to this base, so it
 		/// must keep its trailing slash.
 		/// </summary>
-		private const string ServerUrl = "http://logs.support-portal.example/api/Support/Upload/";
+		private const string ServerUrl = "https://logs.support-portal.example/api/Support/Upload/";
 		/// <summary>
 		/// Files larger than this go up in parts of exactly this size with one shorter tail part;
 		/// smaller files go as a single part keyed "one".
@@ -35,6 +35,7 @@ namespace Alnotor.Warehouse.SupportHelpers
 
 		// ReSharper disable InconsistentNaming
 		private static ManualResetEvent uploadComplete;
+		private static Exception uploadError;//ошибка отправки последней части
 		// ReSharper restore InconsistentNaming
 
 		private static string currentUploadingFile = string.Empty;//имя заливаемого файла
@@ -74,6 +75,7 @@ namespace Alnotor.Warehouse.SupportHelpers
 			catch (Exception x)
 			{
 				Log.Write(TR.Translate("AV43NQ-282", "Error while sending files to quality server"), x, Log.LogType.Error);
+				throw;
 			}
 		}
 
@@ -105,7 +107,7 @@ namespace Alnotor.Warehouse.SupportHelpers
 		/// </summary>
 		public static string SendFilesToQServer(IEnumerable<string> fileNames)
 		{
-			bool success = false;
+			bool failed = false;
 			string id = string.Empty;
 			WebClient client = null;
 			try
@@ -139,25 +141,23 @@ namespace Alnotor.Warehouse.SupportHelpers
 				}
 					}
 				}
-				if (breaked)
-					id = string.Empty;
 			}
 			catch (Exception x)
 			{
 				Log.Write(TR.Translate("AV43NQ-282", "Error while sending files to quality server"), x, Log.LogType.Error);
-				id = string.Empty;
+				failed = true;
 			}
 			finally
 			{
-				// Only a non-empty id reaches the server again: a failed id request or an
-				// interrupt has already cleared it, so nothing is committed.
+				// Only a non-empty id reaches the server again: a failed id request leaves it
+				// empty, so nothing is committed or cancelled.
 				if (!string.IsNullOrEmpty(id))
 				{
 					try
 					{
-						// success is never set to true, so this branch runs only on an interrupt;
+						// A failed or interrupted upload is cancelled and gives an empty id;
 						// otherwise the upload is committed.
-						if (success || breaked)
+						if (failed || breaked)
 						{
 							CancelUploadFilesToQServer(client, id);
 							id = string.Empty;
@@ -206,10 +206,10 @@ namespace Alnotor.Warehouse.SupportHelpers
 
 					if (size > MAX_UPLOAD_SIZE)
 					{
-						// The loop includes start == size, so a size that is an exact multiple of
-						// the part size gets one more, zero-length part; for 10 MB that means
-						// offsets 0, 5 MB and 10 MB.
-						while (start <= size)
+						// The loop stops before start == size, so a size that is an exact multiple
+						// of the part size gets no zero-length part; for 10 MB that means offsets 0
+						// and 5 MB.
+						while (start < size)
 						{
 							// Each part gets a fresh random key; Dictionary enumeration here
 							// follows insertion order because nothing is removed, so parts go out
@@ -239,7 +239,7 @@ namespace Alnotor.Warehouse.SupportHelpers
 								// Adds the length of the previous part, so the progress for part n
 								// starts from the bytes already sent by the parts before it.
 								currentUploadingFileBytesSent += currentUploadingFilePartLength;//длина уже заливаемого. Устанавливается в этой переменной из предыдущей итерации
-								string url = string.Format("{2}{0}/Parts/{1}?fileName={3}", uploadId, part.Key, ServerUrl, fi.Name);
+								string url = string.Format("{2}{0}/Parts/{1}?fileName={3}", uploadId, part.Key, ServerUrl, Uri.EscapeDataString(fi.Name));
 								fs.Seek(part.Value, SeekOrigin.Begin);
 								// For example, a 12 MB file gives parts of 5, 5 and 2 MB; the tail
 								// length is size minus the offset.
@@ -255,12 +255,17 @@ namespace Alnotor.Warehouse.SupportHelpers
 									// Seek, which keeps the parts strictly sequential on the one
 									// WebClient.
 									uploadComplete.Reset();
+									uploadError = null;
+									// An interrupt that skips the send skips the wait too, since
+									// only a started send sets the event.
 									if (!breaked)
+									{
 										client.UploadDataAsync(new Uri(url), data);
-									// An interrupt that skips the send also leaves the event unset
-									// here, so this wait depends on the completion handler or the
-									// catch block setting it.
-									uploadComplete.WaitOne();
+										uploadComplete.WaitOne();
+									}
+									// A part that failed fails the file, and with it the upload.
+									if (uploadError != null)
+										throw uploadError;
 								}
 							}
 						}
@@ -278,6 +283,7 @@ namespace Alnotor.Warehouse.SupportHelpers
 				{
 					Log.Write(TR.Translate("AV43NQ-282", "Error while sending files to quality server"), x, Log.LogType.Error);
 					UploadFileError?.Invoke(x, EventArgs.Empty);
+					throw;
 				}
 			}
 			finally
@@ -335,6 +341,7 @@ namespace Alnotor.Warehouse.SupportHelpers
 		#region WebClient events
 		private static void Client_UploadDataCompleted(object sender, UploadDataCompletedEventArgs e)
 		{
+			uploadError = e.Error;
 			if (uploadComplete != null)
 				uploadComplete.Set();
 		}

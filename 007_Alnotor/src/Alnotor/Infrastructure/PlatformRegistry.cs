@@ -23,6 +23,7 @@ namespace Alnotor.Infrastructure
             RegistryKey key = Registry.LocalMachine.OpenSubKey(DEFAULT_PLATFORM_PATH_X86, writeable);
             if (key != null && key.GetValue("InstallDir") != null)
                 return key;
+            key?.Close();
 
             key = Registry.LocalMachine.OpenSubKey(DEFAULT_PLATFORM_PATH_X64, writeable);
             return key;

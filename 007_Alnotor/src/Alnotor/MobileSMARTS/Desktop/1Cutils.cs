@@ -463,6 +463,7 @@ namespace Alnotor.MobileSMARTS.Desktop
             if (clsIdKey != null)
             {
                 string clsId = clsIdKey.GetValue("").ToString();
+                clsIdKey.Close();
                 RegistryKey subKey = null;
                 try
                 {
@@ -476,6 +477,7 @@ namespace Alnotor.MobileSMARTS.Desktop
                 
                 if (subKey != null)
                     onecpath = subKey.GetValue("").ToString();
+                subKey?.Close();
 
 				if (string.IsNullOrEmpty(onecpath) || !System.IO.File.Exists(onecpath)) onecpath = "";
             }
