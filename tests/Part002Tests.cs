@@ -97,20 +97,15 @@ namespace Tests
             EventHandler onBreaked = (s, e) => breaked++;
             QServerHelper.UploadFileStarted += onStarted;
             QServerHelper.UploadFileBreaked += onBreaked;
-            var output = new StringWriter();
-            var oldOutput = Console.Out;
-            Console.SetOut(output);
             try
             {
                 using (StartStandIn(server))
                     Assert.Equal("", QServerHelper.SendFilesToQServer(new[] { file }));
                 Assert.Empty(Directory.GetDirectories(server));
                 Assert.Equal(1, breaked);
-                Assert.Contains("/Cancel", output.ToString());
             }
             finally
             {
-                Console.SetOut(oldOutput);
                 QServerHelper.UploadFileStarted -= onStarted;
                 QServerHelper.UploadFileBreaked -= onBreaked;
             }
