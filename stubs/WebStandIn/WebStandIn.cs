@@ -30,6 +30,7 @@ namespace WebStandIn
     {
         private readonly HttpListener _listener = new HttpListener();
         private readonly TcpListener _front;
+        private readonly List<TcpClient> _clients = new List<TcpClient>();
         private readonly X509Certificate2 _certificate;
         private readonly int _innerPort;
         private readonly string _folder;
@@ -84,6 +85,7 @@ namespace WebStandIn
                 TcpClient client;
                 try { client = _front.AcceptTcpClient(); }
                 catch (Exception) { return; }
+                lock (_clients) _clients.Add(client);
                 new Thread(() => Tunnel(client)) { IsBackground = true }.Start();
             }
         }
@@ -123,6 +125,7 @@ namespace WebStandIn
                 }
             }
             catch (Exception) { }
+            lock (_clients) _clients.Remove(client);
         }
 
         public static void Main(string[] args)
@@ -229,6 +232,8 @@ namespace WebStandIn
         public void Dispose()
         {
             _front.Stop();
+            // Kept-alive connections end too, so that nothing more gets through once the stand-in stops.
+            lock (_clients) _clients.ForEach(client => client.Close());
             _listener.Close();
         }
     }
