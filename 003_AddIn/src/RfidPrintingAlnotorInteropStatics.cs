@@ -4,7 +4,7 @@ using Alnotor.RFID.Printing.DataAccess;
 namespace AddIn
 {
     /// <summary>
-    /// ДополнительныеФункцииCleverInterop
+    /// ДополнительныеФункцииAlnotorInterop
     /// </summary>
     public class RfidPrintingAlnotorInteropStatics : AlnotorInteropStatics
     {

@@ -122,7 +122,7 @@ namespace Alnotor.Printing.Labels
         /// coefficientX with 100 source units per inch; for quarter turns the height is the printed
         /// width.
         /// </summary>
-        private static void ChekWidthInPixel(ref int widthInPx, ref int heightInPx, PrintLabelSettings printLabelSettings, float coefficientX)
+        private static void CheckWidthInPixel(ref int widthInPx, ref int heightInPx, PrintLabelSettings printLabelSettings, float coefficientX)
         {
             if (printLabelSettings.MaxWidthMM == null)
                 return;
@@ -154,13 +154,13 @@ namespace Alnotor.Printing.Labels
             DpiScale dpi = printLabelSettings.Dpi;
 
             // Ratio of printer dpi to source dpi, e.g. 203 / 100 = 2.03 dots per source unit.
-            float coefficientX = (float)dpi.DpiX / sourceDpi.DpiX;
-            float coefficientY = (float)dpi.DpiY / sourceDpi.DpiY;
+            float coefficientX = dpi.DpiX / sourceDpi.DpiX;
+            float coefficientY = dpi.DpiY / sourceDpi.DpiY;
 
-            int widthInPx = (int)Math.Ceiling((float)sizeInPoints.Width * coefficientX);
-            int heightInPx = (int)Math.Ceiling((int)sizeInPoints.Height * coefficientY);
+            int widthInPx = (int)Math.Ceiling(sizeInPoints.Width * coefficientX);
+            int heightInPx = (int)Math.Ceiling(sizeInPoints.Height * coefficientY);
 
-            ChekWidthInPixel(ref widthInPx, ref heightInPx, printLabelSettings, coefficientX);
+            CheckWidthInPixel(ref widthInPx, ref heightInPx, printLabelSettings, coefficientX);
 
             Size sizeInPx = new Size(widthInPx, heightInPx);
 

@@ -117,8 +117,7 @@ namespace Alnotor.Printing.Labels
             {
                 return;
             }
-            var splitCharacter = "|";
-            var arr = SearchPattern.Split(splitCharacter[0]);
+            var arr = SearchPattern.Split('|');
             if (arr.Length == 1)
             {
                 return;
@@ -169,7 +168,7 @@ namespace Alnotor.Printing.Labels
         /// Keys are matched case-insensitively and unknown keys are ignored; values must be
         /// strings, and a missing key leaves that field 0.
         /// </summary>
-        private BthInfo LoadBtnInfo(Dictionary<string, object> dict)
+        private BthInfo LoadBthInfo(Dictionary<string, object> dict)
         {
             BthInfo bthInfo = new BthInfo();
             foreach (KeyValuePair<string, object> kv1 in dict)
@@ -198,7 +197,7 @@ namespace Alnotor.Printing.Labels
         /// dictionaries, or a single dictionary; each form appends to the same list, so repeated
         /// keys accumulate entries.
         /// </summary>
-        private void LoadBtnInfo(KeyValuePair<string, object> kv)
+        private void LoadBthInfo(KeyValuePair<string, object> kv)
         {
             if (_bthInfos == null)
                 _bthInfos = new List<BthInfo>();
@@ -206,19 +205,19 @@ namespace Alnotor.Printing.Labels
             {
                 foreach (var dict in kv.Value as List<Dictionary<string, object>>)
                 {
-                    _bthInfos.Add(LoadBtnInfo(dict));
+                    _bthInfos.Add(LoadBthInfo(dict));
                 }
             }
             else if (kv.Value is List<object>)
             {
                 foreach (var dict in kv.Value as List<object>)
                 {
-                    _bthInfos.Add(LoadBtnInfo((Dictionary<string, object>)dict));
+                    _bthInfos.Add(LoadBthInfo((Dictionary<string, object>)dict));
                 }
             }
             else
             {
-                _bthInfos.Add(LoadBtnInfo(kv.Value as Dictionary<string, object>));
+                _bthInfos.Add(LoadBthInfo(kv.Value as Dictionary<string, object>));
             }
         }
 
@@ -282,7 +281,7 @@ namespace Alnotor.Printing.Labels
                         UseSpeedAndContinuousLabel = bool.Parse((string)kv.Value);
                         break;
                     case "bthinfo":
-                        LoadBtnInfo(kv);
+                        LoadBthInfo(kv);
                         break;
                     case "maxwidthmm":
                         MaxWidthMM = int.Parse((string)kv.Value);

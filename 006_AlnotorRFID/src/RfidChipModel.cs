@@ -163,11 +163,11 @@ namespace Alnotor.RFID
                 return 0;
             }
             var bits = new BitStream(hex);
-            var aux1 = bits[0, 8];
-            var aux2 = bits[8, 12];
+            var classId = bits[0, 8];
+            var mdid = bits[8, 12];
             // The first 8 bits of the TID must be E2 and the next 12 must equal this chip's MDID,
             // otherwise the TID belongs to another chip family.
-            if (aux1 != 0xE2 || aux2 != this.MDID)
+            if (classId != 0xE2 || mdid != this.MDID)
             {
                 throw new NotSupportedException("Incorrect tid value for current chip");
             }

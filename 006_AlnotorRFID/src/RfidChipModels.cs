@@ -20,19 +20,19 @@ namespace Alnotor.RFID
 
         static RfidChipModel monza3 = new RfidChipModel(RfidChipManufacturers.Impinj, 147, true, "Monza 3", 32, 128, 32, 0);
 
-        static RfidChipModel _monza4d = new Monza4Chip(256, "Monza 4D", 64, 128, 96, 32);
+        static RfidChipModel monza4d = new Monza4Chip(256, "Monza 4D", 64, 128, 96, 32);
 
         static RfidChipModel monza4e = new Monza4Chip(268, "Monza 4E", 64, 496, 96, 128);
 
         static RfidChipModel monza4qt = new Monza4Chip(261, "Monza 4QT", 64, 160, 96, 512);
 
-        static RfidChipModel monza5 = new Monza5Chip("Monza 5", 64, 160, 96, 00);
+        static RfidChipModel monza5 = new Monza5Chip("Monza 5", 64, 160, 96, 0);
 
         static RfidChipModel monza6 = new Monza6Chip("Monza 6", 240, 128, 96, 0);
 
         static RfidChipModel monza6R_P = new Monza6ChipCommon(368, "Monza 6R_P", 64, 128, 96, 32);
 
-        static RfidChipModel higgs3 = new HiggsChip(1042, "Higgs 3");
+        static RfidChipModel higgs3 = new HiggsChip(HiggsChip.HIGGS3_TMN, "Higgs 3");
 
         static RfidChipModel higgs4 = new HiggsChip(1044, "Higgs 4");
 
@@ -112,7 +112,7 @@ namespace Alnotor.RFID
         public static RfidChipModel Default96bit { get { return default96bit; } }
         public static RfidChipModel Default224bit { get { return default224bit; } }
         public static RfidChipModel Monza3 { get { return monza3; } }
-        public static RfidChipModel Monza4D { get { return _monza4d; } }
+        public static RfidChipModel Monza4D { get { return monza4d; } }
         public static RfidChipModel Monza4E { get { return monza4e; } }
         public static RfidChipModel Monza4QT { get { return monza4qt; } }
         public static RfidChipModel Monza5 { get { return monza5; } }

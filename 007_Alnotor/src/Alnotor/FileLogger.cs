@@ -103,8 +103,6 @@ namespace Alnotor
         private static string AddDateTime(string strText) 
         {
             string strDateTime = DateTime.Now.ToString("dd/MM/yyyy HH:mm:ss.fff") + " " + strText + "\r\n";
-            string addText = null;
-            if (addText != null) strDateTime = addText + strDateTime;
             try
             {
                 if (!string.IsNullOrEmpty(strDateTime))
@@ -162,7 +160,7 @@ namespace Alnotor
             string[] arrInfoFilters = new string[] { "Message", "Type", "Source", "TargetSite", "StackTrace", "InnerException" };
             ArrayList arrList = new ArrayList(arrInfoFilters);
 
-            if (!string.IsNullOrEmpty(ex.Message)) strMessage += strIndent + AddTabs("Message:") + GetSummuriseMessage(ex, nIndent);
+            if (!string.IsNullOrEmpty(ex.Message)) strMessage += strIndent + AddTabs("Message:") + GetSummarisedMessage(ex, nIndent);
             if (!string.IsNullOrEmpty(ex.GetType().FullName)) strMessage += strIndent + AddTabs("Type:") + ex.GetType().FullName + "\r\n";
             if (!string.IsNullOrEmpty(ex.Source)) strMessage += strIndent + AddTabs("Source:") + ex.Source + "\r\n";
             if (ex.TargetSite != null && !string.IsNullOrEmpty(ex.TargetSite.Name)) strMessage += strIndent + AddTabs("TargetSite:") + ex.TargetSite.Name + "\r\n";
@@ -174,7 +172,7 @@ namespace Alnotor
                 string[] arrLines = ex.StackTrace.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
                 foreach (string line in arrLines)
                 {
-                    strLine = line.TrimStart((char[])null);
+                    strLine = line.TrimStart(null);
                     strMessage += strIndent + "\t\t" + strLine + "\r\n";
                 }
 
@@ -210,10 +208,10 @@ namespace Alnotor
         /// Message and first stack line for ex and each inner exception, one per line; a wrapper is
         /// skipped in favour of its inner exception, which must not be null.
         /// </summary>
-        private static string GetSummuriseMessage(Exception ex, int nIndent)
+        private static string GetSummarisedMessage(Exception ex, int nIndent)
         {
             if (ex is AdvancedLogInfoException)
-                return GetSummuriseMessage(ex.InnerException, nIndent);
+                return GetSummarisedMessage(ex.InnerException, nIndent);
 
             string indent = GetIndent(nIndent);
             string res = "";
@@ -221,11 +219,11 @@ namespace Alnotor
             if (ex.StackTrace != null && ex.StackTrace != "")
             {
                 string[] arrLines = ex.StackTrace.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries);
-                if (arrLines != null && arrLines.Length != 0) res += " STACK TOP: " + arrLines[0].TrimStart((char[])null);
+                if (arrLines != null && arrLines.Length != 0) res += " STACK TOP: " + arrLines[0].TrimStart(null);
             }
             res += "\r\n";
             if (ex.InnerException != null)
-                res += GetSummuriseMessage(ex.InnerException, nIndent);
+                res += GetSummarisedMessage(ex.InnerException, nIndent);
 
             return res;
         }

@@ -19,8 +19,8 @@ namespace Alnotor
         private static string GetCommonLogLevelSettingsFileName()
         {
             string commonApp = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
-            string clevFolder = Path.Combine(commonApp, "Alnotor");
-            string folder = Path.Combine(clevFolder, "Common");
+            string alnotorFolder = Path.Combine(commonApp, "Alnotor");
+            string folder = Path.Combine(alnotorFolder, "Common");
             string file = Path.Combine(folder, "common.config");
 
             return file;

@@ -395,9 +395,9 @@ namespace Alnotor
                 }
             }
 
-            // additionText must be non-null here when exp is set, since AdddExceptionMessages
+            // additionText must be non-null here when exp is set, since AddExceptionMessages
             // calls EndsWith on it.
-            additionText = AdddExceptionMessages(additionText, exp);
+            additionText = AddExceptionMessages(additionText, exp);
             Log.Provider.Write(additionText, exp, logType);
         }
 
@@ -488,7 +488,7 @@ namespace Alnotor
         /// Appends the exception message chain on a new line, keeping a trailing CRLF if the text
         /// already had one.
         /// </summary>
-        private static string AdddExceptionMessages(string additionText, Exception exp)
+        private static string AddExceptionMessages(string additionText, Exception exp)
         {
             if (exp == null)
                 return additionText;

@@ -118,11 +118,11 @@ namespace Alnotor.Infrastructure
         /// </summary>
         internal void AddDiagnostics()
         {
-            this.diagnosics = true;
+            this.diagnostics = true;
         }
         /// <summary>
         /// Инициализация диагностики = false.
         /// </summary>
-        bool diagnosics;
+        bool diagnostics;
     }
 }

@@ -179,7 +179,7 @@ namespace Alnotor.Infrastructure
             }
             catch(Exception ex)
             {
-                Log.Write(ex, default(Log.LogType));
+                Log.Write(ex, Log.LogType.Error);
                 return url;
             }
         }
@@ -215,7 +215,7 @@ namespace Alnotor.Infrastructure
                     url = "http://" + url;
                 }
 
-                var conStr = default(Uri);
+                Uri conStr = null;
 
                 try
                 {

@@ -132,13 +132,13 @@ namespace Alnotor.Warehouse.SupportHelpers
 										break;
 									SendFileToQServer(client, id, fileName);
 								}
-					}
+							}
 						}
 						finally
 						{
 							client.UploadProgressChanged -= Client_UploadProgressChanged;
 							client.UploadDataCompleted -= Client_UploadDataCompleted;
-				}
+						}
 					}
 				}
 			}

@@ -370,7 +370,7 @@ namespace Alnotor.MobileSMARTS.Desktop
 			
             UIntPtr newKey;
             // Открываем ключ Installer\Folders
-            long retValue =  RegOpenKeyEx(
+            RegOpenKeyEx(
 				HKEY_LOCAL_MACHINE, 
 				"SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Installer\\Folders", 
 				0, 
