@@ -4,7 +4,7 @@
 // GetInfo and Init with a connection that implements IAsyncEvent and prints every ExternalEvent, calls a
 // member of the interop object by name through the add-in, sets the named label-printed event once for
 // each label, then calls Done and sets the event once more, which must reach no one.
-//   OneCHost.exe <003_AddIn.dll> <labels> [member]
+//   OneCHost.exe <AddIn.dll> <labels> [member]
 using System;
 using System.Linq;
 using System.Reflection;
