@@ -27,7 +27,7 @@ namespace Examples
             switch (args[0])
             {
                 case "log":
-                    // 007: лог в папку из командной строки
+                    // Лог в папку из командной строки
                     string folder = Path.GetFullPath(args[1]);
                     Directory.CreateDirectory(folder);
                     Log.Initialize(Path.Combine(folder, "example.log"));
@@ -35,7 +35,7 @@ namespace Examples
                     Console.WriteLine("Log written to " + Log.FilePath);
                     return 0;
                 case "connection":
-                    // 008: строка подключения или короткая ссылка
+                    // Строка подключения или короткая ссылка
                     try
                     {
                         MSConnectionString cs = MSConnectionString.Parse(args[1]);
@@ -54,7 +54,7 @@ namespace Examples
                     }
                     return 2;
                 case "tid":
-                    // 006: модель чипа по TID и его серийный номер
+                    // Модель чипа по TID и его серийный номер
                     for (int i = 1; i < args.Length; i++)
                     {
                         var bits = new BitStream(args[i]);
@@ -71,7 +71,7 @@ namespace Examples
                     }
                     return 0;
                 case "label":
-                    // 005: этикетка 2x1" с текстом и линией для языка принтера из командной строки
+                    // Этикетка 2x1" с текстом и линией для языка принтера из командной строки
                     var printer = new PrinterSetting(new Dictionary<string, object> { { "language", args[1] }, { "hdpi", "203" }, { "vdpi", "203" } });
                     var job = new PrintLabelSettings { Angle = args.Length > 3 ? int.Parse(args[3]) : (int?)null };
                     job.Check(printer);
@@ -87,7 +87,7 @@ namespace Examples
                     Console.WriteLine(printer.LanguageType + " label " + job.SizeLabel.Value.Width + "x" + job.SizeLabel.Value.Height + " mm written to " + args[2]);
                     return 0;
                 case "upload":
-                    // 002: файлы для поддержки на сервер загрузки
+                    // Файлы для поддержки на сервер загрузки
                     QServerHelper.UploadFileComplete += (s, e) => Console.WriteLine("Sent " + s);
                     string id = QServerHelper.SendFilesToQServer(args.Skip(1));
                     Console.WriteLine(string.IsNullOrEmpty(id) ? "Upload failed" : "Upload id: " + id);

@@ -15,13 +15,13 @@ using Xunit;
 
 namespace Tests
 {
-    public class Part002Tests : IDisposable
+    public class DesktopTests : IDisposable
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "alnotor-002-" + Guid.NewGuid().ToString("N"));
+        private readonly string _dir = Path.Combine(Path.GetTempPath(), "alnotor-desktop-" + Guid.NewGuid().ToString("N"));
         private readonly IWebProxy _oldProxy = WebRequest.DefaultWebProxy;
         private bool _tls;
 
-        public Part002Tests()
+        public DesktopTests()
         {
             Directory.CreateDirectory(_dir);
         }
@@ -35,9 +35,9 @@ namespace Tests
 
         private WebStandIn.WebStandIn StartStandIn(string folder)
         {
-            int port = Part008Tests.FreePort();
+            int port = ConnectivityTests.FreePort();
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
-            var certificate = new X509Certificate2(Path.Combine(Part008Tests.StandInFolder(folder), "standin.pfx"), "standin");
+            var certificate = new X509Certificate2(Path.Combine(ConnectivityTests.StandInFolder(folder), "standin.pfx"), "standin");
             // The uploads go over TLS: this test trusts the stand-in's own certificate and no other.
             ServicePointManager.ServerCertificateValidationCallback = (s, c, chain, errors) => _tls = c.GetCertHashString() == certificate.GetCertHashString();
             return new WebStandIn.WebStandIn(port, folder);
@@ -110,7 +110,7 @@ namespace Tests
                 QServerHelper.UploadFileBreaked -= onBreaked;
             }
             // No stand-in: the id request fails and nothing is sent.
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + Part008Tests.FreePort());
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ConnectivityTests.FreePort());
             Assert.Equal("", QServerHelper.SendFilesToQServer(new[] { file }));
         }
 

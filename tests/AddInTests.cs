@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Part003Tests
+    public class AddInTests
     {
         private class Sink : IAsyncEvent
         {

@@ -16,11 +16,11 @@ using Xunit;
 
 namespace Tests
 {
-    public class Part007Tests : IDisposable
+    public class CoreTests : IDisposable
     {
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "alnotor-tests-" + Guid.NewGuid().ToString("N"));
 
-        public Part007Tests() { Directory.CreateDirectory(_dir); }
+        public CoreTests() { Directory.CreateDirectory(_dir); }
 
         public void Dispose()
         {

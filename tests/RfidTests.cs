@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Part006Tests
+    public class RfidTests
     {
         [Fact]
         public void ModelFoundByNameAndByMdidTmn()

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Part005Tests
+    public class PrintingLabelsTests
     {
         private static readonly Encoding Latin1 = Encoding.GetEncoding("ISO-8859-1");
 

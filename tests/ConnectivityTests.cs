@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class Part008Tests
+    public class ConnectivityTests
     {
         [Fact]
         public void DirectStringWithPortBaseAndAlternatives()
