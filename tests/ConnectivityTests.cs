@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Collections.Generic;
 using Alnotor.Infrastructure;
 using Alnotor.Connectivity.CloudLite;
@@ -134,7 +132,7 @@ namespace Tests
         private static readonly Lazy<string> Certificate = new Lazy<string>(() =>
         {
             string folder = Path.Combine(Path.GetTempPath(), "alnotor-cert-" + Guid.NewGuid().ToString("N"));
-            new WebStandIn.WebStandIn(FreePort(), folder).Dispose();
+            new WebStandIn.WebStandIn(WebStandIn.WebStandIn.FreePort(), folder).Dispose();
             return Path.Combine(folder, "standin.pfx");
         });
 
@@ -146,21 +144,12 @@ namespace Tests
             return folder;
         }
 
-        internal static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         [Fact]
         public void ShortLinkExpandedThroughStandIn()
         {
             string folder = StandInFolder(Path.Combine(Path.GetTempPath(), "alnotor-web-" + Guid.NewGuid().ToString("N")));
             File.WriteAllText(Path.Combine(folder, "links.txt"), "k1 http://127.0.0.5:1234/base9?altip=127.0.0.6&gate=g1\n");
-            int port = FreePort();
+            int port = WebStandIn.WebStandIn.FreePort();
             string old = Environment.GetEnvironmentVariable("http_proxy");
             Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + port);
             try

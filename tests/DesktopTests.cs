@@ -35,7 +35,7 @@ namespace Tests
 
         private WebStandIn.WebStandIn StartStandIn(string folder)
         {
-            int port = ConnectivityTests.FreePort();
+            int port = WebStandIn.WebStandIn.FreePort();
             WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + port);
             var certificate = new X509Certificate2(Path.Combine(ConnectivityTests.StandInFolder(folder), "standin.pfx"), "standin");
             // The uploads go over TLS: this test trusts the stand-in's own certificate and no other.
@@ -110,7 +110,7 @@ namespace Tests
                 QServerHelper.UploadFileBreaked -= onBreaked;
             }
             // No stand-in: the id request fails and nothing is sent.
-            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ConnectivityTests.FreePort());
+            WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + WebStandIn.WebStandIn.FreePort());
             Assert.Equal("", QServerHelper.SendFilesToQServer(new[] { file }));
         }
 

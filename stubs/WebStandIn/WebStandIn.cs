@@ -41,16 +41,25 @@ namespace WebStandIn
             _folder = Path.GetFullPath(folder);
             Directory.CreateDirectory(_folder);
             _certificate = LoadCertificate();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            _innerPort = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            _innerPort = FreePort();
             _listener.Prefixes.Add("http://+:" + _innerPort + "/");
             _listener.Start();
             _front = new TcpListener(IPAddress.Any, port);
             _front.Start();
             new Thread(Serve) { IsBackground = true }.Start();
             new Thread(Accept) { IsBackground = true }.Start();
+        }
+
+        /// <summary>
+        /// A loopback port that is free at the time of the call.
+        /// </summary>
+        public static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         private X509Certificate2 LoadCertificate()
